@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows;
 using DraroRel.Util;
+using BrariVo.Util;
 
 namespace DraroRel
 {

@@ -20,10 +20,25 @@ using Microsoft.Win32;
 
 using DraroRel.Util;
 using DraroRel.Pages;
+using BrariVo.Util;
 
 
 namespace DraroRel
 {
+    /// <summary>
+    /// Exit codes for a user's quit; they follow the Warning page's 1 and 2.
+    /// </summary>
+    public enum InstallError
+    {
+        UserQuit = 3,
+        UserQuitStartPanel
+    }
+
+    /// <summary>
+    /// Parameterless; pages raise it to tell the window to show the next page.
+    /// </summary>
+    public delegate void PageClosedEventHandler();
+
 
     public partial class MainWindow : Window, ICoreUI
     {

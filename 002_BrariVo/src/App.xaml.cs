@@ -51,7 +51,7 @@ namespace BrariVo
             if (mutex)
             {
                 // If another instance already holds the Open message, this one shuts down.
-                if (!BrariVo.Util.MutexHelper.RegisterMessage(BrariVo.Util.MutexHelper.Messages.Open))
+                if (!DraroRel.Util.MutexHelper.RegisterMessage(DraroRel.Util.MutexHelper.Messages.Open))
                 {
                     Trace.TraceInformation("Mutex '{0}' already exists - exiting");
                     Shutdown();
@@ -67,7 +67,7 @@ namespace BrariVo
 
         protected override void OnExit(ExitEventArgs e)
         {
-            BrariVo.Util.MutexHelper.ReleaseAll();
+            DraroRel.Util.MutexHelper.ReleaseAll();
             
         }
     }

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using BrariVo.Util;
+using DraroRel.Util;
 using System;
 using System.Windows.Input;
 
