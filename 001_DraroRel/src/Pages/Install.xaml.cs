@@ -116,6 +116,7 @@ namespace DraroRel.Pages
             // Assigned here so that items added by this page never land in the shared default
             // collection.
             AppsThatMustClose = new ObservableCollection<RunningExe>();
+            AppsThatMustClose.CollectionChanged += new NotifyCollectionChangedEventHandler(ItemChanged);
 
             InitializeComponent();
 
@@ -623,6 +624,7 @@ namespace DraroRel.Pages
         private void LaunchRealInstall()
         {
             MainWindow.LogEvent("Install: LaunchRealInstall()");
+            QueryPluginInstaller();
             // no applications are open.
             if (AppsThatMustClose.Count == 0)
             {
