@@ -20,7 +20,7 @@ namespace InstallEngine
         // The name that MutexHelper.RegisterMessage(Messages.Install_Started) gives the mutex.
         const string InstallStartedMutex = "Global\\EvroTraInstaller{25AB561A-6021-4379-96FF-8949DCE5D718-Install_Started}";
 
-        [DllImport("user32.dll", SetLastError = true)]
+        [DllImport("user32.dll")]
         static extern bool PostMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
         static int Main(string[] args)
@@ -50,11 +50,7 @@ namespace InstallEngine
                 Console.WriteLine("Install started; copying...");
                 Thread.Sleep(3000);
 
-                int message = infError ? WM_INF_INSTALL_ERROR : WM_FINISH_COPYING;
-                if (!PostMessage(wizard.MainWindowHandle, message, IntPtr.Zero, IntPtr.Zero))
-                {
-                    Console.Error.WriteLine("PostMessage failed: error {0}", Marshal.GetLastWin32Error());
-                }
+                PostMessage(wizard.MainWindowHandle, infError ? WM_INF_INSTALL_ERROR : WM_FINISH_COPYING, IntPtr.Zero, IntPtr.Zero);
 
                 wizard.WaitForExit();
                 Console.WriteLine("The wizard exited with code {0}", wizard.ExitCode);
