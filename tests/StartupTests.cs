@@ -34,6 +34,8 @@ public class StartupTests
         helper.SetCulture("fr");
         Assert.Equal("fr-fr", (string)helper.CultureObject.FullNameCode);
 
+        // A neutral thread culture has no region part; the override still applies.
+        CultureInfo.CurrentUICulture = new CultureInfo("fr");
         helper.SetCulture("de-AT");
         Assert.Equal("de-AT", (string)helper.CultureObject.FullNameCode);
         Assert.Equal("de", (string)helper.CultureObject.LanguageCode);

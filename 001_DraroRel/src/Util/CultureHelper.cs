@@ -37,12 +37,13 @@ namespace DraroRel.Util
                     lock (syncRoot)
                     {
                         if (instance == null)
+                        {
                             //need to do this way because of this private constructor
                             instance = new CultureHelper();
 
-                        // Captures the thread's UI culture when the singleton is first built. This
-                        // only runs on a call that found instance null.
-                        curCulture = new CultureObject();
+                            // Captures the thread's UI culture when the singleton is first built.
+                            curCulture = new CultureObject();
+                        }
                     }
                 }
 

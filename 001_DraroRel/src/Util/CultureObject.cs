@@ -14,8 +14,8 @@ namespace DraroRel.Util
         public string CultureCode { get; private set; }
 
         /// <summary>
-        /// Expects a UI culture name with a region part: "en-US" gives language "en" and culture
-        /// "us".
+        /// "en-US" gives language "en" and culture "us"; a name with no region part, such as "fr",
+        /// gives "fr" for both.
         /// </summary>
         public CultureObject()
         {
@@ -26,7 +26,7 @@ namespace DraroRel.Util
             //extract the language and culture strings and force to lower case
             FullNameCode = ci.Name;
             LanguageCode = parts[0].ToLowerInvariant();
-            CultureCode = parts[1].ToLowerInvariant();
+            CultureCode = parts[parts.Length > 1 ? 1 : 0].ToLowerInvariant();
 
             // Norwegian names are turned around: "nb-NO" becomes FullNameCode "no-nb", language
             // "no", culture "nb".

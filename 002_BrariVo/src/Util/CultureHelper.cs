@@ -28,11 +28,13 @@ namespace BrariVo.Util
                     lock (syncRoot)
                     {
                         if (instance == null)
+                        {
                             instance = new CultureHelper();
 
-                        // Built from the current UI culture on first access; SetCulture later
-                        // replaces it.
-                        curCulture = new CultureObject();
+                            // Built from the current UI culture on first access; SetCulture later
+                            // replaces it.
+                            curCulture = new CultureObject();
+                        }
                     }
                 }
 
@@ -68,13 +70,13 @@ namespace BrariVo.Util
         public CultureObject()
         {
             CultureInfo ci = Thread.CurrentThread.CurrentUICulture;
-            // "en-US" splits into "en" and "us". The second part is read unconditionally, so the
-            // culture name needs at least two parts; "zh-Hant-HK" would give "zh" and "hant".
+            // "en-US" splits into "en" and "us"; "zh-Hant-HK" gives "zh" and "hant", and a name
+            // with no region part, such as "fr", gives "fr" for both.
             string[] l_codes = ci.Name.Split(new char[] { '-' });
 
             FullNameCode = ci.Name;
             LanguageCode = l_codes[0].ToLowerInvariant();
-            CultureCode = l_codes[1].ToLowerInvariant();
+            CultureCode = l_codes[l_codes.Length > 1 ? 1 : 0].ToLowerInvariant();
 
             // Both norwegian languages
             if (LanguageCode.Equals("nb") || LanguageCode.Equals("nn"))
