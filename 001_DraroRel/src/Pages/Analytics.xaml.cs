@@ -87,7 +87,7 @@ namespace DraroRel.Pages
 
             if (FadeOutStoryboard != null)
             {
-                IsHitTestVisible = true;
+                IsHitTestVisible = false;
 
                 FadeOutStoryboard.Begin();
             }

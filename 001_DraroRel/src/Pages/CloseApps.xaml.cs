@@ -132,6 +132,7 @@ namespace DraroRel.Pages
                 MainWindow.LogEvent("Close Apps: Registry key Created");
                 // Stored as the string "1", not a DWORD, so readers must compare string values.
                 _HKCURestart.SetValue(registryName, "1");
+                _HKCURestart.Close();
             }
             // Runs even when the key could not be created, so the install never blocks on the
             // marker.
@@ -147,8 +148,8 @@ namespace DraroRel.Pages
         {
             if (FadeOutStoryboard != null)
             {
-                // The page itself is made hit-testable before the fade starts.
-                IsHitTestVisible = true;
+                // Input is blocked while the page fades out.
+                IsHitTestVisible = false;
 
                 FadeOutStoryboard.Begin();
             }

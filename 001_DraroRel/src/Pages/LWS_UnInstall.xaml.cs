@@ -52,7 +52,7 @@ namespace DraroRel.Pages
             MainWindow.LogEvent("LWS_UnInstall: btn_Install_Click: user wants to proceed with LWS uninstallation and then EvroTra install");
             if (FadeOutStoryboard != null)
             {
-                this.IsHitTestVisible = true;
+                this.IsHitTestVisible = false;
                 FadeOutStoryboard.Begin();
             }
         }

@@ -62,7 +62,7 @@ namespace DraroRel.Pages
         {
             if (FadeOutStoryboard != null)
             {
-                this.IsHitTestVisible = true;
+                this.IsHitTestVisible = false;
                 FadeOutStoryboard.Begin();
             }
         }

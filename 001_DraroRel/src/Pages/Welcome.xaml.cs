@@ -59,7 +59,7 @@ namespace DraroRel.Pages
             MainWindow.LogEvent("Welcome: btn_Install_Click");
             if (this.FadeOutStoryboard != null)
             {
-                this.IsHitTestVisible = true;
+                this.IsHitTestVisible = false;
                 this.FadeOutStoryboard.Begin();
             }
         }
@@ -143,9 +143,12 @@ namespace DraroRel.Pages
             MainWindow.LogEvent("Welcome: EULA_KeyDown");
 			if (e.Key == Key.Return)
             {
-                // The Return key shows the licence panel even when the load fails and the box
-                // keeps its old content.
-                LoadFile(EULAFileLocation, rtb_EULA);
+                // When the licence cannot be loaded, Return falls back as a click does.
+                if (LoadFile(EULAFileLocation, rtb_EULA) == false)
+                {
+                    EULA_MouseDown(sender, null);
+                    return;
+                }
                 if (this.ShowEULAStoryboard != null)
                 {
                     this.ShowEULAStoryboard.Begin();
