@@ -52,6 +52,8 @@ namespace DraroRel.Pages
         static extern bool SetEvent(IntPtr hEvent);
         [DllImport("KERNEL32.DLL", SetLastError = true)]
         static extern bool CloseHandle(IntPtr hEvent);
+        [DllImport("GDI32.DLL")]
+        static extern bool DeleteObject(IntPtr hObject);
         /// <summary>
         /// Recursively removes the leftover driver folder. Any failure is swallowed so that
         /// finishing the install is never blocked by it.
@@ -237,7 +239,7 @@ namespace DraroRel.Pages
             {
                 MainWindow.LogEvent("Install: Attempt to uninstall DaliService...");
                 // Stopping the service is the only uninstall step taken here.
-                this.RunApplication("Net.exe", string.Format("stop {0}", DALISERVICENAME));
+                this.RunApplication(Path.Combine(Environment.SystemDirectory, "Net.exe"), string.Format("stop {0}", DALISERVICENAME));
             }
             catch (Exception ex)
             {
@@ -366,13 +368,20 @@ namespace DraroRel.Pages
 
                                 RunningApp.DisplayName = sameExeProcesses[0].MainModule.FileVersionInfo.FileDescription;
 
-                                BitmapSource bitmapsource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                System.Drawing.Icon.ExtractAssociatedIcon(sameExeProcesses[0].MainModule.FileName).ToBitmap().GetHbitmap(),
-                                                IntPtr.Zero,
-                                                Int32Rect.Empty,
-                                                BitmapSizeOptions.FromEmptyOptions());
+                                using (System.Drawing.Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(sameExeProcesses[0].MainModule.FileName))
+                                using (System.Drawing.Bitmap bitmap = icon.ToBitmap())
+                                {
+                                    IntPtr hBitmap = bitmap.GetHbitmap();
+                                    BitmapSource bitmapsource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                                                    hBitmap,
+                                                    IntPtr.Zero,
+                                                    Int32Rect.Empty,
+                                                    BitmapSizeOptions.FromEmptyOptions());
+                                    // The bitmap source holds its own copy of the pixels.
+                                    DeleteObject(hBitmap);
 
-                                RunningApp.Icon = new ImageBrush(bitmapsource);
+                                    RunningApp.Icon = new ImageBrush(bitmapsource);
+                                }
 
                                 this.AppsThatMustClose.Add(RunningApp);
                             }
@@ -521,7 +530,8 @@ namespace DraroRel.Pages
             UInt32 dwDesiredAccessMask = EVENT_ALL_ACCESS;
             String Guid = "Global\\EvroTraGlobal-{CECFC129-1764-4980-9536-DE27FD2A2968}";
             // OpenEventW returns zero when the event does not exist, and then nothing is
-            // signalled. The handle is kept in hEvent until OnGlobalAppExited closes it.
+            // signalled. The handle is kept in hEvent until OnGlobalAppExited or the wait's
+            // timeout closes it.
             hEvent = OpenEventW(dwDesiredAccessMask, false, Guid);
 
             if (hEvent != IntPtr.Zero)
@@ -539,6 +549,9 @@ namespace DraroRel.Pages
         public void OnGlobalAppExited(object sender, EventArgs e)
         {
             MainWindow.LogEvent("Install: In OnGlobalAppExited()");
+            // After the wait timed out, closeAppTimer_Elapsed has checked the lock already.
+            if (!_waitAppCloseTimer.IsEnabled)
+                return;
             //EvroTraSignals are all set, now release the resource.
             CloseHandle(hEvent);
             _waitAppCloseTimer.Stop();
@@ -574,6 +587,8 @@ namespace DraroRel.Pages
         public void OnAppExited(object sender, EventArgs e)
         {
             MainWindow.LogEvent("Install: In OnAppExited()");
+            if (!_waitAppCloseTimer.IsEnabled)
+                return;
             _waitAppCloseTimer.Stop();
 
             Application.Current.Dispatcher.Invoke(new System.Action(() =>
@@ -638,18 +653,22 @@ namespace DraroRel.Pages
                 _increaseCountTimer.Start();
             }
 
+            // Removed first, so a page launched again is subscribed once.
+            Win32Helper.instance.InstallDoneCallback -= new DraroRel.Util.InstallDoneEventHandler(Instance_InstallDoneCallback);
+            Win32Helper.instance.INF_Install_Error_Callback -= new DraroRel.Util.INF_Install_ErrorEventHandler(Instance_INF_Install_Error_Callback);
             Win32Helper.instance.InstallDoneCallback += new DraroRel.Util.InstallDoneEventHandler(Instance_InstallDoneCallback);
             Win32Helper.instance.INF_Install_Error_Callback += new DraroRel.Util.INF_Install_ErrorEventHandler(Instance_INF_Install_Error_Callback);
 
         }
         /// <summary>
         /// Reached when the app has not exited within a minute; the lock is checked once more, with
-        /// no retry.
+        /// no retry, and a later exit of the app is ignored.
         /// </summary>
         private void closeAppTimer_Elapsed(object sender, EventArgs e)
         {
             MainWindow.LogEvent("Install: closeAppTimer_Elapsed, can't close app");
             _waitAppCloseTimer.Stop();
+            CloseHandle(hEvent);
             CheckFileLock(false);
         }
 
