@@ -71,7 +71,7 @@ namespace DraroRel
                 // is requested, but base.OnStartup still runs below.
                 if (!MutexHelper.RegisterMessage(MutexHelper.Messages.Open))
                 {
-                    Trace.TraceInformation("Mutex '{0}' already exists - exiting");
+                    Trace.TraceInformation("Mutex '{0}' already exists - exiting", MutexHelper.Messages.Open);
                     Shutdown();
                 }
             }
@@ -91,6 +91,7 @@ namespace DraroRel
         {
             // Releases every mutex this process registered through MutexHelper.
             MutexHelper.ReleaseAll();
+            base.OnExit( e );
         }
     }
 }

@@ -31,7 +31,7 @@ namespace DraroRel.Util
         #region [Static Members]
 
         /// <summary>
-        /// Keeps references so the named mutexes stay open for the life of the process.
+        /// Keeps references so the named mutexes stay open until ReleaseAll closes them.
         /// </summary>
         private static List<Mutex> HeldMutexes = new List<Mutex>();
 
@@ -48,7 +48,8 @@ namespace DraroRel.Util
             // it to the held list.
             if (!createdNewStaticMutex)
             {
-                Trace.TraceInformation(string.Format("Mutex '{0}' already exists - exiting", _staticMutexId)); 
+                Trace.TraceInformation(string.Format("Mutex '{0}' already exists - exiting", mutexGuid)); 
+                mutex.Close();
                 return false;
             }
 
@@ -77,7 +78,9 @@ namespace DraroRel.Util
                 {
                     Trace.TraceError( "[Mutexing] Error releasing mutex. Error: {0}", exc.ToString() );
                 }
+                mutex.Close();
             }
+            HeldMutexes.Clear();
         }
 
         #endregion
