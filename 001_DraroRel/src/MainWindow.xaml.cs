@@ -303,16 +303,17 @@ namespace DraroRel
 					// Look for local resource constants (e.g. colors) delimited with '%'
 					if (element.Text != null && element.Text.Contains("%"))
 					{
-						// The lazy match takes the shortest pair. For example, "%a%b%c%" yields
-						// "a" and "c", and "b" stays as literal text.
-						Regex regex = new Regex("%(.+?)%");
+						// A name holds no space or '%', so the percent signs of an ordinary
+						// sentence stay. For example, "%a%b%c%" yields "a" and "c", and "b" stays
+						// as literal text.
+						Regex regex = new Regex("%([^%\\s]+)%");
 						MatchCollection matches = regex.Matches(element.Text);
 						foreach (Match match in matches)
 						{
 							GroupCollection groups = match.Groups;
 							// Every occurrence of this placeholder is replaced at once, so a
 							// repeated match later in this loop finds nothing left to replace.
-							Regex regex2 = new Regex(String.Format("%{0}%", groups[1].Value));
+							Regex regex2 = new Regex(String.Format("%{0}%", Regex.Escape(groups[1].Value)));
 							// When the resource is missing or is not a string, the bare name
 							// replaces the placeholder, without its '%' signs.
 							string s = TryFindResource(groups[1].Value) as string;
@@ -366,9 +367,10 @@ namespace DraroRel
                                     t.Text = span.ToString();
 								}
 
-								// The bound span is stored under Key + "Inline". The plain text is
-								// still stored under Key below.
-								stringsDictionary.Add(element.Key + "Inline", span);
+								// The bound span is stored under Key + "Inline"; a text holding both
+								// names keeps the later one's span. The plain text is still stored
+								// under Key below.
+								stringsDictionary[element.Key + "Inline"] = span;
 							}
 						}
 					}
@@ -401,9 +403,9 @@ namespace DraroRel
                     try
                     {
                         // Every argument is scanned, including the executable path in element 0.
-                        // An argument containing "cmd" is tested before "param". Only the text
-                        // between the first and second ':' is kept, so "param:Install" gives
-                        // "Install".
+                        // An argument containing "cmd" is tested before "param". A command keeps
+                        // the text between the first and second ':', a parameter all the text
+                        // after the first, so "param:Install" gives "Install".
                         foreach (string entry in commandLineArgs)
                         {
                             if (entry.Contains("cmd"))
@@ -412,7 +414,7 @@ namespace DraroRel
                             }
                             else if (entry.Contains("param"))
                             {
-                                _cmdLineParam = entry.Split(':')[1];
+                                _cmdLineParam = entry.Split(new char[] { ':' }, 2)[1];
                             }
                             else if (entry.Contains("LWSInstalled"))
                             {
@@ -567,6 +569,7 @@ namespace DraroRel
             if (_HKLMRestartRegistryKey != null)
             {
                 tell_user_restart = _HKLMRestartRegistryKey.GetValue(strRestartRegistryVarName, "no") as string;
+                _HKLMRestartRegistryKey.Close();
                 if (tell_user_restart == "yes")
                 {
                     bTellUserRestart = true;
@@ -789,35 +792,42 @@ namespace DraroRel
             _HKLMCodecRegistryKey = Registry.LocalMachine.CreateSubKey(strRegistryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
             foreach (string codec in codecList)
             {
-                Process process = new Process();
-                process.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "VHMultiWriterExt2.exe";
-                LogEvent("MainWindow: check codec:" + process.StartInfo.FileName);
-                process.StartInfo.Arguments = codec;
-                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                process.Start();
-                // Each probe is given at most 5000 ms before its exit code is read.
-                process.WaitForExit(5000);
-                LogEvent("MainWindow: check codec:" + process.StartInfo.FileName + " " + codec + " ExitCode = " + process.ExitCode.ToString());
-                // Only exit code 2 counts as installed. The loop stops at the first such probe, so
-                // later probes are not run and CodecInstalled ends as 1. If no probe returns 2,
-                // the last write leaves 0.
-                if (process.ExitCode == 2)
+                using (Process process = new Process())
                 {
-                    if (_HKLMCodecRegistryKey != null)
+                    process.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "VHMultiWriterExt2.exe";
+                    LogEvent("MainWindow: check codec:" + process.StartInfo.FileName);
+                    process.StartInfo.Arguments = codec;
+                    process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    process.Start();
+                    // Each probe is given at most 5000 ms before its exit code is read; one still
+                    // running then has no exit code and counts as not installed.
+                    bool exited = process.WaitForExit(5000);
+                    LogEvent("MainWindow: check codec:" + process.StartInfo.FileName + " " + codec + " ExitCode = " + (exited ? process.ExitCode.ToString() : "none, still running"));
+                    // Only exit code 2 counts as installed. The loop stops at the first such probe, so
+                    // later probes are not run and CodecInstalled ends as 1. If no probe returns 2,
+                    // the last write leaves 0.
+                    if (exited && process.ExitCode == 2)
                     {
-                        _HKLMCodecRegistryKey.SetValue(strVarName, 1);
+                        if (_HKLMCodecRegistryKey != null)
+                        {
+                            _HKLMCodecRegistryKey.SetValue(strVarName, 1);
+                        }
+                        result = true;
+                        LogEvent("MainWindow: codec " + codec + " installed. Set registry to 1.");
+                        break;
                     }
-                    result = true;
-                    LogEvent("MainWindow: codec " + codec + " installed. Set registry to 1.");
-                    break;
-                }
-                else
-                {
-                    if (_HKLMCodecRegistryKey != null)
+                    else
                     {
-                        _HKLMCodecRegistryKey.SetValue(strVarName, 0);
+                        if (_HKLMCodecRegistryKey != null)
+                        {
+                            _HKLMCodecRegistryKey.SetValue(strVarName, 0);
+                        }
                     }
                 }
+            }
+            if (_HKLMCodecRegistryKey != null)
+            {
+                _HKLMCodecRegistryKey.Close();
             }
             return result;
         }
@@ -916,6 +926,7 @@ namespace DraroRel
             if (_HKLMCodecRegistryKey != null)
             {
                 installLocation = _HKLMCodecRegistryKey.GetValue(strVarName, "") as string;
+                _HKLMCodecRegistryKey.Close();
             }
 
             return installLocation;
