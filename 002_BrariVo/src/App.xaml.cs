@@ -53,7 +53,7 @@ namespace BrariVo
                 // If another instance already holds the Open message, this one shuts down.
                 if (!DraroRel.Util.MutexHelper.RegisterMessage(DraroRel.Util.MutexHelper.Messages.Open))
                 {
-                    Trace.TraceInformation("Mutex '{0}' already exists - exiting");
+                    Trace.TraceInformation("Mutex '{0}' already exists - exiting", DraroRel.Util.MutexHelper.Messages.Open);
                     Shutdown();
                 }
             }
@@ -68,7 +68,7 @@ namespace BrariVo
         protected override void OnExit(ExitEventArgs e)
         {
             DraroRel.Util.MutexHelper.ReleaseAll();
-            
+            base.OnExit(e);
         }
     }
 }

@@ -267,7 +267,8 @@ namespace BrariVo
                     // There is some extra stuff like: %locNSIS-PageReinstallDesc% that needs to be swapped out.
                     if (element.Text != null && element.Text.Contains("%"))
                     {
-                        Regex regex = new Regex("%(.+?)%");
+                        // A name holds no space or '%', so "50% and 20%" is left as it is.
+                        Regex regex = new Regex("%([^%\\s]+)%");
                         MatchCollection matches = regex.Matches(element.Text);
 
                         // If we don't do this, we might swap out a locString before we swap out the locString that contains %locString%.
@@ -333,10 +334,9 @@ namespace BrariVo
                                         text.Text = span.ToString();
                                     }
 
-                                    // ResourceDictionary.Add throws on a duplicate key, so a
-                                    // string key that already ends in "Inline" can collide with
-                                    // this entry.
-                                    dict.Add(element.Key + "Inline", span);
+                                    // The indexer replaces an entry of the same key, so a text
+                                    // holding both names keeps the later one's span.
+                                    dict[element.Key + "Inline"] = span;
                                 }
                             }
                         }
@@ -384,13 +384,14 @@ namespace BrariVo
                         if (parm.Contains("cmd"))
                         {
                             // Split(':')[1] keeps only the text between the first and second
-                            // colon, so "-param:a:b" yields "a". A matching argument with no colon
+                            // colon; a parameter keeps all the text after the first, so
+                            // "-param:a:b" yields "a:b". A matching argument with no colon
                             // throws, and the catch below keeps whatever was already read.
                             passedInCommandName = parm.Split(':')[1];
                         }
                         else if (parm.Contains("param"))
                         {
-                            _cmdLineParam = parm.Split(':')[1];
+                            _cmdLineParam = parm.Split(new char[] { ':' }, 2)[1];
                         }
                     }
                 
@@ -431,6 +432,7 @@ namespace BrariVo
                 // GetValue falls back to "" when the value is absent, and "as string" gives null
                 // for a non-string value. Directory.Exists returns false for both.
                 installLocation = _HKLMInstallLocationRegistryKey.GetValue(value_name,"") as string;
+                _HKLMInstallLocationRegistryKey.Close();
                 LogEvent("IsFileLocked: installLocation = " + installLocation);
             }  
 
