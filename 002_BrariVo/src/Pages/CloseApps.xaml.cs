@@ -126,9 +126,8 @@ namespace BrariVo.Pages
 			//// Dismiss the first installation page
 			if (FadeOutStoryboard != null)
 			{
-				// Setting hit testing on here means the buttons stay clickable during the
-				// fade-out.
-				IsHitTestVisible = true;
+				// Input is blocked while the page fades out.
+				IsHitTestVisible = false;
 				FadeOutStoryboard.Begin();
 			}
 

@@ -12,8 +12,7 @@ namespace BrariVo.Pages
 		private Storyboard FadeInStoryboard;
 
 		/// <summary>
-		/// This timer has no interval and no tick handler set in the shown code, so starting it
-		/// does not close the wizard.
+		/// Started when the page has faded in; its tick closes the wizard a minute later.
 		/// </summary>
 		DispatcherTimer _closeInstallerTimer = new DispatcherTimer();
 
@@ -23,6 +22,8 @@ namespace BrariVo.Pages
             MainWindow.LogEvent("** UNINSTALLATION UI **: Finish: constructor");
 			InitializeComponent();
 			FadeInStoryboard = TryFindResource("FadeInStoryboard") as Storyboard;
+			_closeInstallerTimer.Tick += new EventHandler(CloseInstaller_Ticked);
+			_closeInstallerTimer.Interval = TimeSpan.FromMinutes(1);
 		}
 
 		public void Run()

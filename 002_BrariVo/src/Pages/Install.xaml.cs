@@ -201,8 +201,8 @@ namespace BrariVo.Pages
             try
             {
                 LogEvent("Attempt to uninstall DaliService...");
-                RunApplication("Net.exe", string.Format("stop {0}", DALISERVICENAME));
-                RunApplication("SC.exe", string.Format("delete {0}", DALISERVICENAME));
+                RunApplication(System.IO.Path.Combine(Environment.SystemDirectory, "Net.exe"), string.Format("stop {0}", DALISERVICENAME));
+                RunApplication(System.IO.Path.Combine(Environment.SystemDirectory, "SC.exe"), string.Format("delete {0}", DALISERVICENAME));
             }
             catch (Exception e)
             {

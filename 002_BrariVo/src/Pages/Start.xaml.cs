@@ -64,7 +64,7 @@ namespace BrariVo.Pages
 			//// Dismiss the first installation page
 			if (FadeOutStoryboard != null)
 			{
-				IsHitTestVisible = true;
+				IsHitTestVisible = false;
 				FadeOutStoryboard.Begin();
 			}
 
