@@ -143,16 +143,8 @@ namespace DraroRel.Pages
             MainWindow.LogEvent("Welcome: EULA_KeyDown");
 			if (e.Key == Key.Return)
             {
-                // When the licence cannot be loaded, Return falls back as a click does.
-                if (LoadFile(EULAFileLocation, rtb_EULA) == false)
-                {
-                    EULA_MouseDown(sender, null);
-                    return;
-                }
-                if (this.ShowEULAStoryboard != null)
-                {
-                    this.ShowEULAStoryboard.Begin();
-                }
+                // Return does what a click does, falling back when the licence cannot be loaded.
+                EULA_MouseDown(sender, null);
             }
         }
     }
