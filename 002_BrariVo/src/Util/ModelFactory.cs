@@ -12,9 +12,9 @@ namespace BrariVo.Util
             // Base paths are tried in order, and the search stops at the first null entry.
             for (short n = 0; n < basePaths.Length && basePaths[n] != null; n++)
             {
-                MODEL __retVal = default(MODEL);
-                XmlSerializer __xml = new XmlSerializer(typeof(MODEL));
-                FileStream __fs = null;
+                MODEL model = default(MODEL);
+                XmlSerializer serializer = new XmlSerializer(typeof(MODEL));
+                FileStream stream = null;
                 // For base "C:\Data" and name "Settings" this gives "C:\Data\Settings.xml".
                 string path = string.Format(@"{0}\{1}.xml", basePaths[n], name);
                 if (File.Exists(path))
@@ -24,29 +24,29 @@ namespace BrariVo.Util
                     filePath = basePaths[n];
                     try
                     {
-                        __fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                        stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
                         // DTDs are skipped and there is no resolver, so no external resources are
                         // fetched while reading.
-                        using (XmlReader __reader = XmlReader.Create(__fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
+                        using (XmlReader reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
                         {
-                            __retVal = (MODEL)__xml.Deserialize(__reader);
+                            model = (MODEL)serializer.Deserialize(reader);
                         }
                     }
                     catch { }
                     finally
                     {
-                        if (__fs != null)
+                        if (stream != null)
                         {
-                            __fs.Close();
-                            __fs.Dispose();
+                            stream.Close();
+                            stream.Dispose();
                         }
                     }
 
                     // A file that is unreadable or fails to deserialize is skipped, and the next
                     // base path is tried.
-                    if (__retVal != null)
+                    if (model != null)
                     {
-                        return __retVal;
+                        return model;
                     }
                 }
             }
@@ -57,57 +57,57 @@ namespace BrariVo.Util
 
         public static MODEL CreateModel(Stream stream)
         {
-            MODEL __retVal = default(MODEL);
-            XmlSerializer __xml = new XmlSerializer(typeof(MODEL));
+            MODEL model = default(MODEL);
+            XmlSerializer serializer = new XmlSerializer(typeof(MODEL));
 
             try
             {
                 // Disposing the reader leaves the caller's stream open; the caller owns it.
-                using (XmlReader __reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
+                using (XmlReader reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
                 {
-                    __retVal = (MODEL)__xml.Deserialize(__reader);
+                    model = (MODEL)serializer.Deserialize(reader);
                 }
             }
             catch { }
 
-            if (__retVal == null)
+            if (model == null)
             {
                 return default(MODEL);
             }
 
-            return __retVal;
+            return model;
         }
 
         public static bool SerializeModel(MODEL model, string name, string basePath)
         {
-            XmlSerializer __xml = new XmlSerializer(typeof(MODEL));
-            FileStream __fs = null;
+            XmlSerializer serializer = new XmlSerializer(typeof(MODEL));
+            FileStream stream = null;
             string path = string.Format(@"{0}\{1}.xml", basePath, name);
-            bool __retVal = true;
+            bool success = true;
             try
             {
                 // Creates any missing folders and does nothing if the folder exists.
                 Directory.CreateDirectory(basePath);
                 // FileMode.Create overwrites any existing file.
-                __fs = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-                __xml.Serialize(__fs, model);
+                stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+                serializer.Serialize(stream, model);
             }
             catch (System.Exception excep)
             {
                 // Any failure is logged as a warning and reported only through the false return.
                 Trace.TraceWarning("SerializeModel<{0}> Caught Exception - {1}", typeof(MODEL).Name, excep.Message);
-                __retVal = false;
+                success = false;
             }
             finally
             {
-                if (__fs != null)
+                if (stream != null)
                 {
-                    __fs.Close();
-                    __fs.Dispose();
+                    stream.Close();
+                    stream.Dispose();
                 }
             }
 
-            return __retVal;
+            return success;
         }
     }
 }
