@@ -835,30 +835,30 @@ namespace DraroRel
         public static void TellInstallerToLaunchApp(bool bLaunch)
         {
             LogEvent("MainWindow: TellInstallerToLaunchApp: bLaunch = " + bLaunch);
-            RegistryKey _HKCUCodecRegistryKey = null;
+            RegistryKey _HKCULaunchAppRegistryKey = null;
             string strRegistryPath = @"SOFTWARE\Calbelia\Capture";
             string strVarName = "LaunchApp";
 
             // The flag is written as a string "1" or "0", not a DWORD, so readers must compare
             // strings.
-            _HKCUCodecRegistryKey = Registry.CurrentUser.CreateSubKey(strRegistryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            LogEvent("MainWindow: TellInstallerToLaunchApp: _HKCUCodecRegistryKey = " + _HKCUCodecRegistryKey + " path = " + strRegistryPath + " variable = " + strVarName);
+            _HKCULaunchAppRegistryKey = Registry.CurrentUser.CreateSubKey(strRegistryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            LogEvent("MainWindow: TellInstallerToLaunchApp: _HKCULaunchAppRegistryKey = " + _HKCULaunchAppRegistryKey + " path = " + strRegistryPath + " variable = " + strVarName);
 
 
             if (bLaunch)
             {
                 LogEvent("MainWindow: TellInstallerToLaunchApp: set flag to 1");
-                if (_HKCUCodecRegistryKey != null)
+                if (_HKCULaunchAppRegistryKey != null)
                 {
-                    _HKCUCodecRegistryKey.SetValue(strVarName, "1");
+                    _HKCULaunchAppRegistryKey.SetValue(strVarName, "1");
                 }
             }
             else
             {
                 LogEvent("MainWindow: TellInstallerToLaunchApp: set flag to 0");
-                if (_HKCUCodecRegistryKey != null)
+                if (_HKCULaunchAppRegistryKey != null)
                 {
-                    _HKCUCodecRegistryKey.SetValue(strVarName, "0");
+                    _HKCULaunchAppRegistryKey.SetValue(strVarName, "0");
                 }
             }
         }
@@ -917,16 +917,16 @@ namespace DraroRel
 
         private string GetInstallLocation()
         {
-            RegistryKey _HKLMCodecRegistryKey = null;
+            RegistryKey _HKLMInstallLocationRegistryKey = null;
             string strRegistryPath = @"SOFTWARE\Calbelia\Capture";
             string strVarName = "InstallLocation";
 
-            _HKLMCodecRegistryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strRegistryPath);
+            _HKLMInstallLocationRegistryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strRegistryPath);
             string installLocation = "";
-            if (_HKLMCodecRegistryKey != null)
+            if (_HKLMInstallLocationRegistryKey != null)
             {
-                installLocation = _HKLMCodecRegistryKey.GetValue(strVarName, "") as string;
-                _HKLMCodecRegistryKey.Close();
+                installLocation = _HKLMInstallLocationRegistryKey.GetValue(strVarName, "") as string;
+                _HKLMInstallLocationRegistryKey.Close();
             }
 
             return installLocation;

@@ -240,23 +240,23 @@ namespace BrariVo
                         // Splitting on "%%" alternates literal text and keys. "A %%x%% B" gives
                         // ["A ", "x", " B"], and "x" is replaced by its looked-up text, or by "x"
                         // itself if missing.
-                        Queue<string> tokenStack = new Queue<string>(element.Text.Split(new string[] { "%%" }, StringSplitOptions.None));
+                        Queue<string> tokenQueue = new Queue<string>(element.Text.Split(new string[] { "%%" }, StringSplitOptions.None));
 
-                        while (tokenStack.Count > 0)
+                        while (tokenQueue.Count > 0)
                         {
-                            strBuilder.Append(tokenStack.Dequeue());
-                            if (tokenStack.Count > 0)
+                            strBuilder.Append(tokenQueue.Dequeue());
+                            if (tokenQueue.Count > 0)
                             {
-                                string currentAccount = tokenStack.Dequeue();
-                                if (tokenStack.Count > 0)
+                                string currentKey = tokenQueue.Dequeue();
+                                if (tokenQueue.Count > 0)
                                 {
-                                    strBuilder.Append(coreUiStrings.GetText(currentAccount, currentAccount));
+                                    strBuilder.Append(coreUiStrings.GetText(currentKey, currentKey));
                                 }
                                 else
                                 {
                                     // A final segment with no closing marker is kept as literal
                                     // text. "50%% off" becomes "50 off".
-                                    strBuilder.Append(currentAccount);
+                                    strBuilder.Append(currentKey);
                                 }
                             }
                         }
@@ -601,15 +601,15 @@ namespace BrariVo
                 return false;
             }
 
-            var files = new DirectoryInfo(installLocation);
+            var installDirectory = new DirectoryInfo(installLocation);
 
-            foreach (var subDir in files.EnumerateDirectories())
+            foreach (var subDir in installDirectory.EnumerateDirectories())
             {
                 LogEvent("IsFileLocked: there are subdirectory exists, returning true");
                 return true; 
             }
 
-            foreach (var file in files.EnumerateFiles())
+            foreach (var file in installDirectory.EnumerateFiles())
             {                
                 LogEvent("IsFileLocked: there are files exists, returning true");
                 return true;

@@ -37,7 +37,7 @@ namespace DraroRel.Pages
         {
             // Lines are tagged with the page name so they can be told apart within the shared log
             // file.
-            string strLogEntryInternational = "- - - - -     EvroTraInstaller: Finish Page: " + strLogEntry + "\r\n";
+            string strLogMessage = "- - - - -     EvroTraInstaller: Finish Page: " + strLogEntry + "\r\n";
             string strPath = System.IO.Path.GetTempPath();
             string FilePath = strPath + "EvroTra.log";
 
@@ -45,7 +45,7 @@ namespace DraroRel.Pages
             {
                 // Encoding.Unicode writes UTF-16; every writer to this file must use the same
                 // encoding or the text becomes mixed.
-                File.AppendAllText(FilePath, strLogEntryInternational, Encoding.Unicode);
+                File.AppendAllText(FilePath, strLogMessage, Encoding.Unicode);
             }
             catch(Exception e)
             {
@@ -71,11 +71,11 @@ namespace DraroRel.Pages
 
             // The URL comes from an application resource; when it is absent the click is still
             // marked handled and nothing opens.
-            string strPrivacyPolicyPageUrl = Application.Current.TryFindResource("SupportPage") as string;
+            string strSupportPageUrl = Application.Current.TryFindResource("SupportPage") as string;
 
-            if (strPrivacyPolicyPageUrl != null)
+            if (strSupportPageUrl != null)
             {
-                System.Diagnostics.Process.Start(strPrivacyPolicyPageUrl);
+                System.Diagnostics.Process.Start(strSupportPageUrl);
             }
 
             // Marked handled so the click does not bubble to parent elements.

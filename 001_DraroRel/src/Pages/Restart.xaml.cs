@@ -17,7 +17,7 @@ namespace DraroRel.Pages
 
         private string _registryPath = "SOFTWARE\\Calbelia\\Capture\\Restart";
         private string _registryName = "Enabled";
-        private RegistryKey _HKCURestartRegistryKey;
+        private RegistryKey _HKLMRestartRegistryKey;
 
         public Restart()
         {
@@ -26,7 +26,7 @@ namespace DraroRel.Pages
             this.FadeOutStoryboard = TryFindResource("FadeOutStoryboard") as Storyboard;
             // The key is created under HKLM, so this needs write access there; without it the
             // constructor throws, not the click handlers.
-            _HKCURestartRegistryKey = Registry.LocalMachine.CreateSubKey(_registryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            _HKLMRestartRegistryKey = Registry.LocalMachine.CreateSubKey(_registryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
         }
 
         public void Run()
@@ -42,21 +42,21 @@ namespace DraroRel.Pages
         {
             // Both buttons store the choice as a string value, "0" for later and "1" for now, then
             // shut the application down.
-            MainWindow.LogEvent("Restart: btn_Yes_Share_Click: user wants to restart later: _HKCURestartRegistryKey = " + _HKCURestartRegistryKey);
+            MainWindow.LogEvent("Restart: btn_Yes_Share_Click: user wants to restart later: _HKLMRestartRegistryKey = " + _HKLMRestartRegistryKey);
             // A null key means the choice is not stored, but the application still shuts down.
-            if (_HKCURestartRegistryKey != null)
+            if (_HKLMRestartRegistryKey != null)
             {
-                _HKCURestartRegistryKey.SetValue(_registryName, "0");
+                _HKLMRestartRegistryKey.SetValue(_registryName, "0");
             }
             Application.Current.Shutdown();
         }
 
         private void btn_No_Share_Click(object sender, RoutedEventArgs e)
         {
-            MainWindow.LogEvent("Restart: btn_No_Share_Click: user wants to restart now: _HKCURestartRegistryKey = " + _HKCURestartRegistryKey);
-            if (_HKCURestartRegistryKey != null)
+            MainWindow.LogEvent("Restart: btn_No_Share_Click: user wants to restart now: _HKLMRestartRegistryKey = " + _HKLMRestartRegistryKey);
+            if (_HKLMRestartRegistryKey != null)
             {
-                _HKCURestartRegistryKey.SetValue(_registryName, "1");
+                _HKLMRestartRegistryKey.SetValue(_registryName, "1");
             }
             Application.Current.Shutdown();
         }

@@ -39,16 +39,16 @@ namespace DraroRel.Util
 
         #region [Statics]
 
-        static Boolean RegisterMutex( string mutexGuid )
+        static Boolean RegisterMutex( string mutexName )
         {
             bool createdNewStaticMutex = false;
 
-            var mutex = new Mutex( false, mutexGuid, out createdNewStaticMutex );
+            var mutex = new Mutex( false, mutexName, out createdNewStaticMutex );
             // Another process already has a mutex of this name open. Report failure and don't add
             // it to the held list.
             if (!createdNewStaticMutex)
             {
-                Trace.TraceInformation(string.Format("Mutex '{0}' already exists - exiting", mutexGuid)); 
+                Trace.TraceInformation(string.Format("Mutex '{0}' already exists - exiting", mutexName)); 
                 mutex.Close();
                 return false;
             }

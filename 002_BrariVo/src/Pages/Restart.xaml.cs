@@ -48,12 +48,12 @@ namespace BrariVo.Pages
 
 			// The RunOnce value is the rundll32 path with no arguments, and Windows runs it once
 			// at the next logon.
-			string regPath = Environment.SystemDirectory + @"\rundll32.exe";
-			MainWindow.LogEvent("_HKLMRunOnceRegistryKey = " + rWriteKey + " " + rName + " = " + regPath);
+			string rundll32Path = Environment.SystemDirectory + @"\rundll32.exe";
+			MainWindow.LogEvent("_HKLMRunOnceRegistryKey = " + rWriteKey + " " + rName + " = " + rundll32Path);
 
 			if (rWriteKey != null)
 			{
-				rWriteKey.SetValue(rName, regPath);
+				rWriteKey.SetValue(rName, rundll32Path);
 			}
 
 			RegistryKey restartKey = null;
