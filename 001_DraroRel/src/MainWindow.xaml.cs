@@ -362,9 +362,6 @@ namespace DraroRel
                                         run.SetBinding(Run.TextProperty, binding);
                                         span.Inlines.Add(run);
                                     }
-
-                                    TextBox t = new TextBox();
-                                    t.Text = span.ToString();
 								}
 
 								// The bound span is stored under Key + "Inline"; a text holding both
@@ -494,14 +491,6 @@ namespace DraroRel
                 // A missing key makes GetValue return null, and a non-DWORD value fails the cast.
                 // Both end in the catch and read as off.
                 iDeveloperMode = (int)Registry.GetValue(strRegistryPath, strVarName, 0);
-                if (iDeveloperMode == 0)
-                {
-                    iDeveloperMode = 0;
-                }
-                else
-                {
-                    iDeveloperMode = 1;
-                }
                 return iDeveloperMode != 0;
             }
             catch
@@ -763,15 +752,13 @@ namespace DraroRel
         public static bool IsServerRunning()
         {
             Uri loginURL = new Uri("http://www.calbelia.com");
-            string url = string.Format("{0}", loginURL.Host);
-            string pingurl = string.Format("{0}", url);
             bool result = false;
             try
             {
                 Ping p = new Ping();
                 // Only the host name is pinged, with a 3000 ms timeout. A name lookup failure
                 // throws and is reported as false.
-                PingReply reply = p.Send(pingurl, 3000);
+                PingReply reply = p.Send(loginURL.Host, 3000);
                 if (reply.Status == IPStatus.Success)
                 {
                     return true;

@@ -322,16 +322,12 @@ namespace BrariVo
                                         if (inlineQueue.Count > 0)
                                         {
                                             Run run = new Run();
-                                            string propertyName = bindName;
-                                            Binding binding = new Binding(propertyName);
+                                            Binding binding = new Binding(bindName);
                                             binding.Source = this;
                                             binding.Mode = BindingMode.OneWay;
                                             run.SetBinding(Run.TextProperty, binding);
                                             span.Inlines.Add(run);
                                         }
-
-                                        TextBox text = new TextBox();
-                                        text.Text = span.ToString();
                                     }
 
                                     // The indexer replaces an entry of the same key, so a text
@@ -515,7 +511,7 @@ namespace BrariVo
 
                     // A name not in Pages leaves myPage as Start (value 0), so the inner default
                     // shows the start screen.
-                    Pages.TryParse(_cmdLineParam, out myPage);
+                    Enum.TryParse(_cmdLineParam, out myPage);
                 
                     switch (myPage)
                     {
@@ -593,8 +589,6 @@ namespace BrariVo
         {
             LogEvent("IsFileLocked: at the start");
             
-            bool isLocked = false;
-            
             if (Directory.Exists(installLocation) == false)
             {
                 LogEvent ("IsFileLocked: directory does not exist, returning false");
@@ -615,7 +609,7 @@ namespace BrariVo
                 return true;
             }
 
-            return isLocked;
+            return false;
         }
     }
 }

@@ -46,8 +46,6 @@ namespace DraroRel.Pages
         
         private Storyboard FadeInStoryboard;
         private Storyboard FadeOutStoryboard;
-        private string _registryPath = @"SOFTWARE\Calbelia\Capture\Restart";
-        private string _registryName = "Enabled";
         /// <summary>
         /// Resets the "still locked" message back to the normal prompt after a failed retry.
         /// </summary>

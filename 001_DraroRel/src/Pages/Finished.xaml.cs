@@ -47,7 +47,7 @@ namespace DraroRel.Pages
                 // encoding or the text becomes mixed.
                 File.AppendAllText(FilePath, strLogMessage, Encoding.Unicode);
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 //do nothing
             }

@@ -527,12 +527,11 @@ namespace DraroRel.Pages
 
             // EVENT_ALL_ACCESS rights for the named event.
             UInt32 EVENT_ALL_ACCESS = 0x001F0003;
-            UInt32 dwDesiredAccessMask = EVENT_ALL_ACCESS;
             String eventName = "Global\\EvroTraGlobal-{CECFC129-1764-4980-9536-DE27FD2A2968}";
             // OpenEventW returns zero when the event does not exist, and then nothing is
             // signalled. The handle is kept in hEvent until OnGlobalAppExited or the wait's
             // timeout closes it.
-            hEvent = OpenEventW(dwDesiredAccessMask, false, eventName);
+            hEvent = OpenEventW(EVENT_ALL_ACCESS, false, eventName);
 
             if (hEvent != IntPtr.Zero)
             {

@@ -126,8 +126,7 @@ namespace DraroRel.Pages
             using (var stream = File.OpenRead(filename))
             {
                 var range = new TextRange(richTextBox.Document.ContentStart, richTextBox.Document.ContentEnd);
-                var dataFormat = DataFormats.Rtf;
-                range.Load(stream, dataFormat);
+                range.Load(stream, DataFormats.Rtf);
             }
 
             return true;

@@ -32,7 +32,7 @@ namespace BrariVo.Pages
 			if (FadeInStoryboard != null)
 			{
 				FadeInStoryboard.Begin();
-			};
+			}
 		}
 
 		/// <summary>
