@@ -521,9 +521,8 @@ namespace DraroRel.Pages
             evroTraProcess[0].EnableRaisingEvents = true;
             evroTraProcess[0].Exited += new EventHandler(OnGlobalAppExited);
 
-            const int WM_CLOSE = 0x0010;
             // Only the first process with this name gets the message, sent to its main window.
-            SendMessage(evroTraProcess[0].MainWindowHandle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+            SendMessage(evroTraProcess[0].MainWindowHandle, Win32Helper.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
 
             // EVENT_ALL_ACCESS rights for the named event.
             UInt32 EVENT_ALL_ACCESS = 0x001F0003;
@@ -577,8 +576,7 @@ namespace DraroRel.Pages
             evroTraProcess[0].EnableRaisingEvents = true;
             evroTraProcess[0].Exited += new EventHandler(OnAppExited);
 
-            const int WM_CLOSE = 0x0010;
-            SendMessage(evroTraProcess[0].MainWindowHandle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+            SendMessage(evroTraProcess[0].MainWindowHandle, Win32Helper.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
             _waitAppCloseTimer.Start();
             MainWindow.LogEvent("Install: after closemainwindow");
         }

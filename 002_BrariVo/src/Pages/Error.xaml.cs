@@ -81,7 +81,7 @@ namespace BrariVo.Pages
         private void btn_Okay_Click(object sender, RoutedEventArgs e)
         {
             // OK always ends the process with exit code 0, whatever the error was.
-            Environment.Exit(0);
+            Environment.Exit((int)ExitCodes.Success);
         }
     }
 }

@@ -96,12 +96,12 @@ namespace BrariVo.Pages
         /// </summary>
         private void Prim_Btn_Click(object sender, RoutedEventArgs e)
         {
-            Environment.Exit(1);
+            Environment.Exit((int)ExitCodes.WarnPrimaryButton);
         }
 
         private void Second_Btn_Click(object sender, RoutedEventArgs e)
         {
-            Environment.Exit(2);
+            Environment.Exit((int)ExitCodes.WarnSecondaryButton);
         }
     }
 }

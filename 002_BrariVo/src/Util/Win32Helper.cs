@@ -50,7 +50,7 @@ namespace BrariVo.Util
 
                 case WM_CLOSE:
                     // Ends the process at once with exit code 0.
-                    Environment.Exit(0);
+                    Environment.Exit((int)ExitCodes.Success);
                     break;
             }
             return IntPtr.Zero;
