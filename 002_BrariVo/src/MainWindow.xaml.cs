@@ -406,8 +406,8 @@ namespace BrariVo
             }
 
             //hook up page-closed callbacks here
-            MyStartScreen.PageClosedCallback += new BrariVo.Pages.PageClosedEventHandler(MyStartScreen_Closed);
-            MyInstallScreen.PageClosedCallback += new BrariVo.Pages.PageClosedEventHandler(MyInstallScreen_Closed);
+            MyStartScreen.PageClosedCallback += new PageClosedEventHandler(MyStartScreen_Closed);
+            MyInstallScreen.PageClosedCallback += new PageClosedEventHandler(MyInstallScreen_Closed);
 
             /*
              * determination of Capture Install Location is from HKEY_LOCAL_MACHINE.

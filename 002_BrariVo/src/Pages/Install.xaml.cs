@@ -11,11 +11,6 @@ using System.Windows.Input;
 namespace BrariVo.Pages
 {
     /// <summary>
-    /// Raised once the fade-out finishes; the page has no other close signal.
-    /// </summary>
-    public delegate void PageClosedEventHandler();
-
-    /// <summary>
     /// Interaction logic for Install.xaml
     /// </summary>
     public partial class Install : Grid
