@@ -880,7 +880,7 @@ namespace DraroRel
             }
             catch (System.Exception e)
             {
-                LogEvent("MainWindow: can't rename folder: " + bin_folder + " error code: " + e.Message.ToString());
+                LogEvent("MainWindow: can't rename folder: " + bin_folder + " error code: " + e.Message);
                 return true;
             }
 
@@ -893,7 +893,7 @@ namespace DraroRel
             }
             catch (System.Exception e)
             {
-                LogEvent("MainWindow: can't rename folder back: " + bin_folder + " error code: " + e.Message.ToString());
+                LogEvent("MainWindow: can't rename folder back: " + bin_folder + " error code: " + e.Message);
                 // Failing to move the folder back also reports locked, and the folder then remains
                 // under the "_1" name.
                 return true;
